@@ -238,6 +238,7 @@ namespace FileTranClient
             this.clear.TabIndex = 34;
             this.clear.Text = "Clear";
             this.clear.UseVisualStyleBackColor = true;
+            this.clear.Click += new System.EventHandler(this.clear_Click);
             // 
             // label2
             // 
@@ -398,12 +399,11 @@ namespace FileTranClient
                     byte[] reslength = new byte[2];
                     for (int tt = 0; tt < 2; tt++)
                     {
-                        // Bytes 1 and 2 of the response are copied in wire order and read by
-                        // BitConverter, which uses host byte order. On a little-endian machine a
-                        // length of 0x00 0x07 reads as 0x0700 (1792), not 7.
+                        // Bytes 1 and 2 of the response are copied in wire order: OBEX sends the
+                        // length big-endian.
                         reslength.SetValue(recbuffer.GetValue(tt + 1), tt);
                     }
-                    int resendlen = BitConverter.ToInt16(reslength, 0);
+                    int resendlen = (reslength[0] << 8) | reslength[1];
                     // Reads the rest of a response longer than seven bytes into the same
                     // seven-byte buffer. A count above seven makes Read throw an
                     // ArgumentException.
@@ -564,7 +564,7 @@ namespace FileTranClient
         {
             // The byte log is created with FileMode.Create, so it is truncated once per run and
             // then appended to for the rest of the session.
-            if (this.fLogByte == null) this.fLogByte = new FileStream(this.logByteFileName, FileMode.Create, FileAccess.Write);
+            if (this.fLogByte == null) this.fLogByte = new FileStream(this.logByteFileName, FileMode.Create, FileAccess.Write, FileShare.Read);
             this.fLogByte.Write(bWrite, 0, byteLen);
 
             string bb = this.newLine + this.newLine;
@@ -624,12 +624,13 @@ namespace FileTranClient
 
         private void Test1_Click(object sender, System.EventArgs e)
         {
-            // Opening the byte log for reading while the byte logger is writing to it can fail
-            // because of the writer's share mode. The handle replaces the text log stream kept in
-            // flog.
-            this.flog = new FileStream(this.logByteFileName, FileMode.Open, FileAccess.Read);
+            // The byte logger may hold the log open for writing, so its bytes are flushed and the
+            // log is opened in a share mode that allows that writer.
+            if (this.fLogByte != null) this.fLogByte.Flush();
+            FileStream fread = new FileStream(this.logByteFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             byte[] bb = new byte[16];
-            int n = this.flog.Read(bb, 0, bb.Length);
+            int n = fread.Read(bb, 0, bb.Length);
+            fread.Close();
             string mm = "";
             // Loops over all 16 bytes, not just the n bytes read, so a shorter file shows trailing
             // zero bytes.
@@ -641,6 +642,11 @@ namespace FileTranClient
         }
 
 
+
+        private void clear_Click(object sender, System.EventArgs e)
+        {
+            monitor.Text = "";
+        }
 
         public delegate void LabelWrite(string bb);
         public delegate void LabelWriteByte(byte[] bb, int length);

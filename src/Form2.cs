@@ -235,6 +235,7 @@ namespace FileTranClient
 
         private void listBox1_SelectedIndexChanged(object sender, EventArgs e)
         {
+            if (serialPort1.IsOpen) serialPort1.Close();
             serialPort1.PortName = listBox1.SelectedItem.ToString().Trim();
         }
 
@@ -272,7 +273,7 @@ namespace FileTranClient
         private void LogByte(byte[]bWrite, int byteLen)
         {
             // log byte send from serial port
-            if (fLogByte == null) fLogByte = new FileStream(logByteFileName, FileMode.Create, FileAccess.Write);
+            if (fLogByte == null) fLogByte = new FileStream(logByteFileName, FileMode.Create, FileAccess.Write, FileShare.Read);
             fLogByte.Write(bWrite, 0, byteLen);
             
             string s = newLine + newLine;
@@ -291,7 +292,8 @@ namespace FileTranClient
 
         private void Test1_Click(object sender, EventArgs e)
         {
-            FileStream fread = new FileStream(logByteFileName, FileMode.Open, FileAccess.Read);
+            if (fLogByte != null) fLogByte.Flush();
+            FileStream fread = new FileStream(logByteFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             byte[] fileByte = new byte[16];
             int kb = fread.Read(fileByte, 0, fileByte.Length);
             fread.Close();
