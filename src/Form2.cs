@@ -73,11 +73,15 @@ namespace FileTranClient
             fileName = tra.fileName;
             destName = destination.Text.Trim();
             disconnected = false;
+            // The put is logged from its own reference: once transfering is set, DataReceived may
+            // read the device's answer into tra.conn.
+            byte[] put = null;
             try
             {
                 // The first put packet goes out right after the connect reply. Any later packets
                 // are sent from serialPort1_DataReceived as the device answers.
                 tra.CreatePutPacketAndSend(serialPort1, destName, fileName, file,streamRead);
+                put = tra.conn;
                 serialPort1.Write(tra.conn, 0, tra.connLength);
                 streamRead += tra.chunkReadFile;
                 // transfering stays false when one packet covers the whole file, so DataReceived
@@ -95,8 +99,8 @@ namespace FileTranClient
 
             LabelWriteByte l3 = new LabelWriteByte(LogByte);
             a = new object[2];
-            a[0] = tra.conn;
-            a[1] = tra.connLength;
+            a[0] = put;
+            a[1] = put.Length;
             this.Invoke(l3, a);
 
             // The whole file fit in the first packet, so the final reply is read here and the
