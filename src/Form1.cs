@@ -645,7 +645,7 @@ namespace FileTranClient
 
         private void clear_Click(object sender, System.EventArgs e)
         {
-            monitor.Text = "";
+            this.monitor.Text = "";
         }
 
         public delegate void LabelWrite(string bb);

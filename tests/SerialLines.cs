@@ -67,6 +67,9 @@ namespace FileTranClient.Tests
         public void Dispose()
         {
             foreach (Process process in processes) process.Kill();
+            // Killed, socat leaves its links behind.
+            File.Delete(Port);
+            File.Delete(PeerPort);
         }
     }
 }
