@@ -28,6 +28,9 @@ namespace FileTranClient.Tests
 
         public SerialLines()
         {
+            // WinForms opens the display here, before the processes start: opened while they start,
+            // it at times fails on Mono.
+            new System.Windows.Forms.Form().Dispose();
             int n = 0;
             while (File.Exists("/dev/ttyUSB" + n) || File.Exists("/dev/ttyUSB" + (n + 1))) n++;
             Port = "/dev/ttyUSB" + n;
