@@ -106,7 +106,7 @@ namespace FileTranClient
             {
                 string name = String.IsNullOrEmpty(destName) ? Path.GetFileName(fileName) : destName;
                 byte[] text = Encoding.BigEndianUnicode.GetBytes(name + "\0");
-                WriteHeader(packet, header_name, text, text.Length);
+                WriteHeader(packet, header_name, text);
                 long length = file.Length;
                 packet.Write(new byte[] { header_length, (byte)(length >> 24), (byte)(length >> 16), (byte)(length >> 8), (byte)length }, 0, 5);
             }
@@ -117,7 +117,7 @@ namespace FileTranClient
             file.Seek(streamRead, SeekOrigin.Begin);
             for (int got = 0; got < chunkReadFile; ) got += file.Read(body, got, chunkReadFile - got);
             bool last = chunkReadFile == left;
-            WriteHeader(packet, last ? header_end_of_body : header_body, body, chunkReadFile);
+            WriteHeader(packet, last ? header_end_of_body : header_body, body);
 
             byte[] result = packet.ToArray();
             result[0] = last ? obex_put_final : obex_put;
@@ -126,13 +126,13 @@ namespace FileTranClient
             return result;
         }
 
-        private static void WriteHeader(Stream packet, byte id, byte[] value, int count)
+        private static void WriteHeader(Stream packet, byte id, byte[] value)
         {
-            int length = count + 3;
+            int length = value.Length + 3;
             packet.WriteByte(id);
             packet.WriteByte((byte)(length >> 8));
             packet.WriteByte((byte)length);
-            packet.Write(value, 0, count);
+            packet.Write(value, 0, value.Length);
         }
 
         /// <summary>
