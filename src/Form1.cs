@@ -41,7 +41,7 @@ namespace FileTranClient
         private byte obex_ok = 0xA0;
         private byte obex_continue = 0x90;
         private byte obex_conn_flags = 0x00;
-        private short mPacketSize = 1024;
+        private int mPacketSize = 1024;
         private string destName;
         private string logByteFileName = @"C:\mybytelog.txt";
         private string logName = @"C:\mylog.txt";
@@ -368,12 +368,13 @@ namespace FileTranClient
 
         private bool ReadResponsePacket6(TransferSerial tra)
         {
-            // Blocks the calling thread with no timeout until at least six bytes arrive; if the
-            // remote never answers, the UI thread hangs here.
-            while (serialPort2.BytesToRead < 6) { System.Threading.Thread.Sleep(10); }
+            // Waits up to five seconds for at least six bytes; a remote that does not answer, or
+            // answers with fewer, fails the connect.
+            int wait = 0;
+            while (serialPort2.BytesToRead < 6) { if (wait++ == 500) return false; System.Threading.Thread.Sleep(10); }
 
             // The buffer holds seven bytes, so a single read takes at most the first seven bytes
-            // of the connect response; anything longer is left in the port buffer.
+            // of the connect response; the rest of a longer one is read below.
             byte[] recbuffer = new byte[7];
             int len = serialPort2.Read(recbuffer, 0, 7);
 
@@ -387,9 +388,7 @@ namespace FileTranClient
 
                 if (size > 0)
                 {
-                    // The decoded size must fit in a short, or Convert.ToInt16 throws an
-                    // OverflowException.
-                    this.mPacketSize = System.Convert.ToInt16(size);
+                    this.mPacketSize = size;
 
                     this.Invoke(new LabelWrite(this.LabelMes), @">>Connected. Clinet received packet A0 - success and send put-02 or 82. Transfering=true ");
 
@@ -404,10 +403,9 @@ namespace FileTranClient
                         reslength.SetValue(recbuffer.GetValue(tt + 1), tt);
                     }
                     int resendlen = (reslength[0] << 8) | reslength[1];
-                    // Reads the rest of a response longer than seven bytes into the same
-                    // seven-byte buffer. A count above seven makes Read throw an
-                    // ArgumentException.
-                    if (resendlen > 7) len = serialPort2.Read(recbuffer, 0, resendlen - 6);
+                    // Reads the rest of a response longer than the bytes already read into a
+                    // buffer of its own.
+                    if (resendlen > len) len = serialPort2.Read(new byte[resendlen], 0, resendlen - len);
 
                     #endregion
 

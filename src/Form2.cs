@@ -55,7 +55,10 @@ namespace FileTranClient
             a[1]=tra.connLength;
             this.Invoke(l, a);
 
+            // The device has five seconds to answer the connect.
+            serialPort1.ReadTimeout = 5000;
             r = tra.ConnectResponse(serialPort1);
+            serialPort1.ReadTimeout = SerialPort.InfiniteTimeout;
             if (!r)
             {
                 lblMessage.Text = tra.ErrorMes();

@@ -156,11 +156,20 @@ namespace FileTranClient
         }
 
         /// <summary>
-        /// Reads an answer that must be success (0xA0), taking the device's packet size from a connect answer.
+        /// Reads an answer that must be success (0xA0), taking the device's packet size from a connect answer;
+        /// false also when it does not come within the port's read timeout.
         /// </summary>
         public bool ConnectResponse(SerialPort port)
         {
-            ReadAnswer(port);
+            try
+            {
+                ReadAnswer(port);
+            }
+            catch (TimeoutException)
+            {
+                error = "The device did not answer.";
+                return false;
+            }
             if (conn[0] != obex_ok)
             {
                 error = String.Format("Device answered 0x{0:X2}, not 0xA0.", conn[0]);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Threading;
 using Launcher;
@@ -44,6 +45,15 @@ namespace FileTranClient.Tests
             Start("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObexDevice.exe") + " " + device + " " + Received(""));
             while (Count("OBEX device") == 0) Thread.Sleep(20);
             DataReceivedPump.Start();
+        }
+
+        /// <summary>Peer opened as a serial port, what earlier tests left in it dropped.</summary>
+        public SerialPort OpenPeer()
+        {
+            SerialPort port = new SerialPort(Peer) { ReadTimeout = 10000 };
+            port.Open();
+            port.DiscardInBuffer();
+            return port;
         }
 
         public string Received(string name)

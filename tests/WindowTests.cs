@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -37,6 +39,56 @@ namespace FileTranClient.Tests
                 window.Get<ListBox>("listBox1").SelectedItem = lines.PeerPort;
                 Assert.Empty(window.Messages);
             }
+        }
+
+        [Theory, InlineData("Form1"), InlineData("Form2")]
+        public void SendOBEX_GivesUpWhenTheDeviceDoesNotAnswerTheConnect(string form)
+        {
+            using (Window window = new Window(form))
+            using (SerialPort peer = lines.OpenPeer())
+            {
+                // A window that waited on would be freed by a refusal after ten seconds.
+                bool late = false;
+                ManualResetEvent done = new ManualResetEvent(false);
+                new Thread(() => { if (!done.WaitOne(10000)) { late = true; peer.Write(new byte[] { 0xC0, 0x00, 0x03, 0, 0, 0 }, 0, 6); } }).Start();
+                window.Get<ListBox>("listBox1").SelectedItem = lines.PeerPort;
+                window.Click("sendobex");
+                done.Set();
+                Assert.False(late);
+                if (form == "Form1") Assert.Equal("Did not received response Ok from server.", window.Messages.Single());
+                else Assert.Equal("The device did not answer.", window.Get<Label>("lblMessage").Text);
+            }
+        }
+
+        [Fact]
+        public void Form1_SendOBEX_TakesALongConnectAnswerWithTheLargestPacketSize()
+        {
+            using (Window window = new Window("Form1"))
+            using (SerialPort peer = lines.OpenPeer())
+            {
+                // Packets up to 0xFFFF bytes, then a Connection Id and a Who header: 31 bytes.
+                byte[] connected = new byte[] { 0xA0, 0x00, 0x1F, 0x10, 0x00, 0xFF, 0xFF, 0xCB, 0, 0, 0, 1, 0x4A, 0x00, 0x13 }.Concat(new byte[16]).ToArray();
+                new Thread(() =>
+                {
+                    // When the window fails, the port closes under this thread, which then stops.
+                    try { Answer(peer, connected); Answer(peer, 0xA0, 0x00, 0x03); } catch (Exception) { }
+                }).Start();
+                string file = window.MakeFile("long-answer.bin", 10);
+                window.Send(lines.PeerPort, "", file);
+            }
+        }
+
+        /// <summary>Reads one packet at the peer's end and writes the answer.</summary>
+        private static void Answer(SerialPort peer, params byte[] answer)
+        {
+            byte[] packet = new byte[3];
+            int got = 0;
+            while (got < packet.Length)
+            {
+                got += peer.Read(packet, got, packet.Length - got);
+                if (got == 3) Array.Resize(ref packet, (packet[1] << 8) | packet[2]);
+            }
+            peer.Write(answer, 0, answer.Length);
         }
 
         [Theory, InlineData("Form1"), InlineData("Form2")]
