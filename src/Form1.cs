@@ -554,7 +554,7 @@ namespace FileTranClient
             // The file length check avoids division by zero for an empty file. A value outside the
             // bar's 0 to 100 range makes the Value setter throw.
             if (this.streamRead > 0 && this.file.Length > 0)
-                pv = System.Convert.ToInt16((this.streamRead * 100) / this.file.Length);
+                pv = System.Convert.ToInt16((this.streamRead * 100L) / this.file.Length);
             this.progressBar1.Value = pv;
         }
 
@@ -587,13 +587,15 @@ namespace FileTranClient
             this.Invoke(new LabelWrite(this.LabelMes), "<< Confirm disconect packet 81. Disconnected.");
 
             byte[] sendPacket = tra.DisconnectPacket();
-            serialPort2.Write(sendPacket, 0, sendPacket.Length);
+            // After the user's Disconnect the packet is already out, so it is not written again.
+            if (!this.disconnected) serialPort2.Write(sendPacket, 0, sendPacket.Length);
 
             this.Invoke(new LabelWrite(this.LabelMes), "Disconnected.  Send packet 81. Send confirm A0.File transfer sucessfull.");
             this.Invoke(new LabelWriteByte(this.LogByte), sendPacket, sendPacket.Length);
             // Clearing transfering makes later DataReceived events ignore incoming bytes until the
             // next send starts a transfer.
             this.transfering = false;
+            this.file.Close();
             // Resetting streamRead to zero makes the next transfer start at the beginning of its
             // file.
             this.fileName = null; file = null; this.chunkReadFile = 0; this.streamRead = 0; this.fs = null;
@@ -630,9 +632,7 @@ namespace FileTranClient
             int n = fread.Read(bb, 0, bb.Length);
             fread.Close();
             string mm = "";
-            // Loops over all 16 bytes, not just the n bytes read, so a shorter file shows trailing
-            // zero bytes.
-            foreach (byte aa in bb)
+            foreach (byte aa in bb.Take(n))
             {
                 mm += String.Format("{0:X2}", aa) ;
             }

@@ -94,6 +94,8 @@ namespace FileTranClient
             catch (Exception ex)  
             {
                 MessageBox.Show("Error:" + ex.Message.ToString());                
+                file.Close();
+                return;
             }
             LabelWrite l2 = new LabelWrite(LabelMes);
             a = new object[1];
@@ -180,8 +182,8 @@ namespace FileTranClient
 
         }
         /// <summary>
-        /// Sends the disconnect packet, logs it, then resets the transfer state so the next Send
-        /// starts again from offset zero with no file open.
+        /// Sends the disconnect packet unless the user's Disconnect has, logs it, then resets the
+        /// transfer state so the next Send starts again from offset zero with no file open.
         /// </summary>
         private void DisconnectService()
         {
@@ -190,7 +192,8 @@ namespace FileTranClient
             a[0] = "<< Confirm disconect packet 81. Disconnected.";
             this.Invoke(l1, a);
             byte[]b=tra.DisconnectPacket();
-            serialPort1.Write(b, 0, b.Length);   
+            // After the user's Disconnect the packet is already out, so it is not written again.
+            if (!disconnected) serialPort1.Write(b, 0, b.Length);   
             LabelWrite l2 = new LabelWrite(LabelMes);
             a = new object[1];
             a[0] = ">>Disconnected.  Send packet 81. Send confirm A0.File transfer sucessfull.";
@@ -220,8 +223,8 @@ namespace FileTranClient
                 object[] a = new object[1];
                 a[0] = ">>Disconnected.  Send packet 81. Send confirm A0";
                 this.Invoke(l, a);
-                // Only changes the wording DataReceived logs. The transfer keeps running until
-                // Receive reports the end.
+                // Changes the wording DataReceived logs, and keeps DisconnectService from writing
+                // the packet again. The transfer keeps running until Receive reports the end.
                 disconnected = true;
             }           
         }
@@ -305,7 +308,7 @@ namespace FileTranClient
             int kb = fread.Read(fileByte, 0, fileByte.Length);
             fread.Close();
             string s = "";
-            foreach (byte b in fileByte) s += String.Format("{0:X2}", b); ;
+            for (int j = 0; j < kb; j++) s += String.Format("{0:X2}", fileByte[j]);
             MessageBox.Show(s);
                
         }
