@@ -281,7 +281,7 @@ namespace FileTranClient
             string[] ports = SerialPort.GetPortNames();
             foreach (string port in ports)
             {
-                listBox1.Items.Add(port.ToString());
+                listBox1.Items.Add(port);
             }
             // OpenOrCreate does not truncate the file. New text overwrites the old log from offset
             // 0, and any longer old tail stays at the end.

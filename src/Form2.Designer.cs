@@ -197,7 +197,7 @@ namespace FileTranClient
             this.Controls.Add(this.sendobex);
             this.Name = "Form2";
             this.Text = "File transfer serial client";
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.Form2_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
 

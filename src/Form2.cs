@@ -229,14 +229,14 @@ namespace FileTranClient
             }           
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void Form2_Load(object sender, EventArgs e)
         {
             
-            string[] dd = SerialPort.GetPortNames();
-            foreach (string gg in dd)
+            string[] ports = SerialPort.GetPortNames();
+            foreach (string port in ports)
             {
                 
-                listBox1.Items.Add(gg.ToString());
+                listBox1.Items.Add(port);
             }
             // OpenOrCreate does not truncate, so a shorter run overwrites the start of the old log
             // and leaves older text after it.
