@@ -550,12 +550,12 @@ namespace FileTranClient
             this.flog.Write(b, 0, b.Length);
 
             //progress bar
-            int pv = 0;
+            int percent = 0;
             // The file length check avoids division by zero for an empty file. A value outside the
             // bar's 0 to 100 range makes the Value setter throw.
             if (this.streamRead > 0 && this.file.Length > 0)
-                pv = System.Convert.ToInt16((this.streamRead * 100L) / this.file.Length);
-            this.progressBar1.Value = pv;
+                percent = System.Convert.ToInt16((this.streamRead * 100L) / this.file.Length);
+            this.progressBar1.Value = percent;
         }
 
         private void LogByte(byte[] bWrite, int byteLen)
@@ -565,21 +565,21 @@ namespace FileTranClient
             if (this.fLogByte == null) this.fLogByte = new FileStream(this.logByteFileName, FileMode.Create, FileAccess.Write, FileShare.Read);
             this.fLogByte.Write(bWrite, 0, byteLen);
 
-            string bb = this.newLine + this.newLine;
+            string s = this.newLine + this.newLine;
             for (int n = 0; n < byteLen; n++)
             {
-                bb += String.Format("{0:X2}", bWrite[n]);
+                s += String.Format("{0:X2}", bWrite[n]);
                 // Text is flushed to the monitor in pieces a little over 80 characters long. The
                 // first piece also holds the two leading line breaks.
-                if (bb.Length > 80)
+                if (s.Length > 80)
                 {
                     // Appending to TextBox.Text copies the whole contents each time, so the cost
                     // grows with everything already shown.
-                    this.monitor.Text += bb;
-                    bb = "";
+                    this.monitor.Text += s;
+                    s = "";
                 }
             }
-            if(bb.Length>0) this.monitor.Text += bb;
+            if(s.Length>0) this.monitor.Text += s;
         }
 
         private void DisconnectService()
@@ -628,15 +628,15 @@ namespace FileTranClient
             // log is opened in a share mode that allows that writer.
             if (this.fLogByte != null) this.fLogByte.Flush();
             FileStream fread = new FileStream(this.logByteFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            byte[] bb = new byte[16];
-            int n = fread.Read(bb, 0, bb.Length);
+            byte[] fileByte = new byte[16];
+            int n = fread.Read(fileByte, 0, fileByte.Length);
             fread.Close();
-            string mm = "";
-            foreach (byte aa in bb.Take(n))
+            string s = "";
+            foreach (byte b in fileByte.Take(n))
             {
-                mm += String.Format("{0:X2}", aa) ;
+                s += String.Format("{0:X2}", b) ;
             }
-            MessageBox.Show(mm);
+            MessageBox.Show(s);
         }
 
 
@@ -646,8 +646,8 @@ namespace FileTranClient
             this.monitor.Text = "";
         }
 
-        public delegate void LabelWrite(string bb);
-        public delegate void LabelWriteByte(byte[] bb, int length);
+        public delegate void LabelWrite(string ltext);
+        public delegate void LabelWriteByte(byte[] bWrite, int byteLen);
 
 
     }

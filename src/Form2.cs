@@ -21,8 +21,8 @@ namespace FileTranClient
 
         private string logName = @"C:\mylog.txt";
         private string newLine = Environment.NewLine;
-        private delegate void LabelWrite(string bb);
-        private delegate void LabelWriteByte(byte[] bb,int length);
+        private delegate void LabelWrite(string ltext);
+        private delegate void LabelWriteByte(byte[] bWrite,int byteLen);
 
         private TransferSerial tra=null;
         private int streamRead = 0;
@@ -263,15 +263,15 @@ namespace FileTranClient
         {
             lblMessage.Text = ltext;
             if (flog == null) flog = new FileStream(logName, FileMode.OpenOrCreate, FileAccess.Write);
-            byte[] inStr = (new System.Text.ASCIIEncoding()).GetBytes(ltext + newLine);
-            flog.Write(inStr, 0, inStr.Length);
-            int kb = 0;
+            byte[] b = (new System.Text.ASCIIEncoding()).GetBytes(ltext + newLine);
+            flog.Write(b, 0, b.Length);
+            int percent = 0;
             // Percent done in whole numbers. The multiply happens in long arithmetic before
             // dividing so large files do not overflow and small ratios do not round to zero: 300
             // of 1200 bytes gives 30000/1200 = 25. The file.Length check keeps an empty file from
             // dividing by zero.
-            if ((streamRead > 0) && (file.Length>0) ) kb =  Convert.ToInt16( (streamRead*100L)/file.Length);
-            progressBar1.Value = kb;
+            if ((streamRead > 0) && (file.Length>0) ) percent =  Convert.ToInt16( (streamRead*100L)/file.Length);
+            progressBar1.Value = percent;
            
 
         }
@@ -305,10 +305,10 @@ namespace FileTranClient
             if (fLogByte != null) fLogByte.Flush();
             FileStream fread = new FileStream(logByteFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             byte[] fileByte = new byte[16];
-            int kb = fread.Read(fileByte, 0, fileByte.Length);
+            int n = fread.Read(fileByte, 0, fileByte.Length);
             fread.Close();
             string s = "";
-            for (int j = 0; j < kb; j++) s += String.Format("{0:X2}", fileByte[j]);
+            for (int j = 0; j < n; j++) s += String.Format("{0:X2}", fileByte[j]);
             MessageBox.Show(s);
                
         }
