@@ -330,7 +330,7 @@ namespace FileTranClient
             {
                 System.Windows.Forms.MessageBox.Show("Cann't open serial port." + tra.ErrorMes()); return false;
             }
-            this.com.Text = serialPort2.PortName.ToString();
+            this.com.Text = serialPort2.PortName;
             this.lblMessage.Text = "Connecting...";
 
             byte[] sendPacket;
@@ -347,7 +347,7 @@ namespace FileTranClient
             catch (Exception ce)
             {
 
-                System.Windows.Forms.MessageBox.Show("Can not connect to remote service. (Remote not listen?)." + tra.ErrorMes() + ce.Message.ToString());
+                System.Windows.Forms.MessageBox.Show("Can not connect to remote service. (Remote not listen?)." + tra.ErrorMes() + ce.Message);
                 return false;
             }
             this.lblMessage.Text = "Receiving confirm connect...";
@@ -470,7 +470,7 @@ namespace FileTranClient
             }
             catch (Exception e)
             {
-                System.Windows.Forms.MessageBox.Show("Error:" + e.Message.ToString());
+                System.Windows.Forms.MessageBox.Show("Error:" + e.Message);
             }
         }
 

@@ -47,7 +47,7 @@ namespace FileTranClient
             tra = new TransferSerial();
             bool r = tra.Connect(serialPort1);
             if (! r) return;
-            com.Text = serialPort1.PortName.ToString();
+            com.Text = serialPort1.PortName;
             serialPort1.Write(tra.conn, 0, tra.conn.Length);
             LabelWriteByte l = new LabelWriteByte(LogByte);
             object[] a = new object[2];
@@ -93,7 +93,7 @@ namespace FileTranClient
             }
             catch (Exception ex)  
             {
-                MessageBox.Show("Error:" + ex.Message.ToString());                
+                MessageBox.Show("Error:" + ex.Message);                
                 file.Close();
                 return;
             }
