@@ -395,17 +395,11 @@ namespace FileTranClient
                     this.lblMessage.Text = ">>Connection confirm. Start transfer...";
 
                     #region Response packet would be greater 255.An expanded packet.
-                    byte[] reslength = new byte[2];
-                    for (int tt = 0; tt < 2; tt++)
-                    {
-                        // Bytes 1 and 2 of the response are copied in wire order: OBEX sends the
-                        // length big-endian.
-                        reslength.SetValue(recbuffer.GetValue(tt + 1), tt);
-                    }
-                    int resendlen = (reslength[0] << 8) | reslength[1];
+                    // Bytes 1 and 2 of the response hold its length; OBEX sends it big-endian.
+                    int responseLength = (recbuffer[1] << 8) | recbuffer[2];
                     // Reads the rest of a response longer than the bytes already read into a
                     // buffer of its own.
-                    if (resendlen > len) len = serialPort2.Read(new byte[resendlen], 0, resendlen - len);
+                    if (responseLength > len) len = serialPort2.Read(new byte[responseLength], 0, responseLength - len);
 
                     #endregion
 
