@@ -48,11 +48,11 @@ namespace FileTranClient
             bool r = tra.Connect(serialPort1);
             if (! r) return;
             com.Text = serialPort1.PortName;
-            serialPort1.Write(tra.conn, 0, tra.conn.Length);
+            serialPort1.Write(tra.packet, 0, tra.packet.Length);
             LabelWriteByte l = new LabelWriteByte(LogByte);
             object[] a = new object[2];
-            a[0]=tra.conn;
-            a[1]=tra.connLength;
+            a[0]=tra.packet;
+            a[1]=tra.packetLength;
             this.Invoke(l, a);
 
             // The device has five seconds to answer the connect.
@@ -66,8 +66,8 @@ namespace FileTranClient
             }
             LabelWriteByte ll = new LabelWriteByte(LogByte);
             a = new object[2];
-            a[0] = tra.conn;
-            a[1] = tra.connLength;
+            a[0] = tra.packet;
+            a[1] = tra.packetLength;
             this.Invoke(ll, a);
 
             lblMessage.Text = "Connected.";
@@ -77,15 +77,15 @@ namespace FileTranClient
             destName = destination.Text.Trim();
             disconnected = false;
             // The put is logged from its own reference: once transfering is set, DataReceived may
-            // read the device's answer into tra.conn.
+            // read the device's answer into tra.packet.
             byte[] put = null;
             try
             {
                 // The first put packet goes out right after the connect reply. Any later packets
                 // are sent from serialPort1_DataReceived as the device answers.
                 tra.CreatePutPacketAndSend(serialPort1, destName, fileName, file,streamRead);
-                put = tra.conn;
-                serialPort1.Write(tra.conn, 0, tra.connLength);
+                put = tra.packet;
+                serialPort1.Write(tra.packet, 0, tra.packetLength);
                 streamRead += tra.chunkReadFile;
                 // transfering stays false when one packet covers the whole file, so DataReceived
                 // sends nothing more and the end of the transfer is handled just below.
@@ -120,8 +120,8 @@ namespace FileTranClient
                 }
                 LabelWriteByte l4 = new LabelWriteByte(LogByte);
                 a = new object[2];
-                a[0] = tra.conn;
-                a[1] = tra.connLength;
+                a[0] = tra.packet;
+                a[1] = tra.packetLength;
                 this.Invoke(l4, a);
 
                 lblMessage.Text = "End file transfer.";
@@ -148,8 +148,8 @@ namespace FileTranClient
                 this.Invoke(lw, a);
                 LabelWriteByte ll = new LabelWriteByte(LogByte);
                 a = new object[2];
-                a[0] = tra.conn;
-                a[1] = tra.connLength;
+                a[0] = tra.packet;
+                a[1] = tra.packetLength;
                 this.Invoke(ll, a);
 
                 if (!s)
@@ -166,15 +166,15 @@ namespace FileTranClient
                 a[0] = ">>Client recceive continue (packet 0x90) and send new put packet." + file.Length.ToString() + " read:" + streamRead.ToString();
                 this.Invoke(lc, a);
                 tra.CreatePutPacketAndSend(serialPort1, destName, fileName, file, streamRead);
-                serialPort1.Write(tra.conn, 0, tra.connLength);
+                serialPort1.Write(tra.packet, 0, tra.packetLength);
                 // The offset advances only after the packet is written, so the next put packet
                 // starts right after the bytes just sent. chunkReadFile must hold the count read
                 // for this packet, or chunks repeat or skip.
                 streamRead += tra.chunkReadFile;
                 LabelWriteByte l = new LabelWriteByte(LogByte);
                 a = new object[2];
-                a[0] = tra.conn;
-                a[1] = tra.connLength;
+                a[0] = tra.packet;
+                a[1] = tra.packetLength;
                 this.Invoke(l, a);
 
 

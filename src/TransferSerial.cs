@@ -27,8 +27,8 @@ namespace FileTranClient
         private const int clientPacketSize = 1024;
 
         /// <summary>The last packet built or the last answer read.</summary>
-        public byte[] conn;
-        public int connLength;
+        public byte[] packet;
+        public int packetLength;
         /// <summary>File bytes carried by the last put packet.</summary>
         public int chunkReadFile;
         public string fileName;
@@ -52,7 +52,7 @@ namespace FileTranClient
         }
 
         /// <summary>
-        /// Opens the port unless it is open, drops stale input and leaves the connect packet in conn.
+        /// Opens the port unless it is open, drops stale input and builds the connect packet.
         /// </summary>
         public bool Connect(SerialPort port)
         {
@@ -62,8 +62,8 @@ namespace FileTranClient
                 MessageBox.Show("Cann't open serial port." + error);
                 return false;
             }
-            conn = ConnectPacket();
-            connLength = conn.Length;
+            packet = ConnectPacket();
+            packetLength = packet.Length;
             return true;
         }
 
@@ -100,48 +100,48 @@ namespace FileTranClient
         /// </summary>
         public byte[] PutPacket(string destName, string fileName, FileStream file, int streamRead)
         {
-            MemoryStream packet = new MemoryStream();
-            packet.Write(new byte[3], 0, 3);
+            MemoryStream stream = new MemoryStream();
+            stream.Write(new byte[3], 0, 3);
             if (streamRead == 0)
             {
                 string name = String.IsNullOrEmpty(destName) ? Path.GetFileName(fileName) : destName;
                 byte[] text = Encoding.BigEndianUnicode.GetBytes(name + "\0");
-                WriteHeader(packet, header_name, text);
+                WriteHeader(stream, header_name, text);
                 long length = file.Length;
-                packet.Write(new byte[] { header_length, (byte)(length >> 24), (byte)(length >> 16), (byte)(length >> 8), (byte)length }, 0, 5);
+                stream.Write(new byte[] { header_length, (byte)(length >> 24), (byte)(length >> 16), (byte)(length >> 8), (byte)length }, 0, 5);
             }
             long left = file.Length - streamRead;
-            int room = packetSize - (int)packet.Length - 3;
+            int room = packetSize - (int)stream.Length - 3;
             chunkReadFile = (int)Math.Min(left, room);
             byte[] body = new byte[chunkReadFile];
             file.Seek(streamRead, SeekOrigin.Begin);
             for (int got = 0; got < chunkReadFile; ) got += file.Read(body, got, chunkReadFile - got);
             bool last = chunkReadFile == left;
-            WriteHeader(packet, last ? header_end_of_body : header_body, body);
+            WriteHeader(stream, last ? header_end_of_body : header_body, body);
 
-            byte[] result = packet.ToArray();
+            byte[] result = stream.ToArray();
             result[0] = last ? obex_put_final : obex_put;
             result[1] = (byte)(result.Length >> 8);
             result[2] = (byte)result.Length;
             return result;
         }
 
-        private static void WriteHeader(Stream packet, byte id, byte[] value)
+        private static void WriteHeader(Stream stream, byte id, byte[] value)
         {
             int length = value.Length + 3;
-            packet.WriteByte(id);
-            packet.WriteByte((byte)(length >> 8));
-            packet.WriteByte((byte)length);
-            packet.Write(value, 0, value.Length);
+            stream.WriteByte(id);
+            stream.WriteByte((byte)(length >> 8));
+            stream.WriteByte((byte)length);
+            stream.Write(value, 0, value.Length);
         }
 
         /// <summary>
-        /// Builds the same packet as PutPacket into conn; the caller writes it to the port.
+        /// Builds the same packet as PutPacket and keeps it in packet; the caller writes it to the port.
         /// </summary>
         public void CreatePutPacketAndSend(SerialPort port, string destName, string fileName, FileStream file, int streamRead)
         {
-            conn = PutPacket(destName, fileName, file, streamRead);
-            connLength = conn.Length;
+            packet = PutPacket(destName, fileName, file, streamRead);
+            packetLength = packet.Length;
         }
 
         /// <summary>
@@ -150,8 +150,8 @@ namespace FileTranClient
         public bool Receive(SerialPort port)
         {
             ReadAnswer(port);
-            if (conn[0] == obex_continue) return true;
-            if (conn[0] != obex_ok) error = String.Format("Device answered 0x{0:X2}.", conn[0]);
+            if (packet[0] == obex_continue) return true;
+            if (packet[0] != obex_ok) error = String.Format("Device answered 0x{0:X2}.", packet[0]);
             return false;
         }
 
@@ -170,26 +170,26 @@ namespace FileTranClient
                 error = "The device did not answer.";
                 return false;
             }
-            if (conn[0] != obex_ok)
+            if (packet[0] != obex_ok)
             {
-                error = String.Format("Device answered 0x{0:X2}, not 0xA0.", conn[0]);
+                error = String.Format("Device answered 0x{0:X2}, not 0xA0.", packet[0]);
                 return false;
             }
-            if (connLength >= 7) DecodeReceivedA0(conn, 6);
+            if (packetLength >= 7) DecodeReceivedA0(packet, 6);
             return true;
         }
 
         /// <summary>
-        /// Reads one whole answer into conn: the opcode and length first, then the rest, as it comes in.
+        /// Reads one whole answer into packet: the opcode and length first, then the rest, as it comes in.
         /// </summary>
         private void ReadAnswer(SerialPort port)
         {
             byte[] head = new byte[3];
             ReadFully(port, head, 0, 3);
-            connLength = Math.Max((head[1] << 8) | head[2], 3);
-            conn = new byte[connLength];
-            Array.Copy(head, conn, 3);
-            ReadFully(port, conn, 3, connLength - 3);
+            packetLength = Math.Max((head[1] << 8) | head[2], 3);
+            packet = new byte[packetLength];
+            Array.Copy(head, packet, 3);
+            ReadFully(port, packet, 3, packetLength - 3);
         }
 
         private static void ReadFully(SerialPort port, byte[] buffer, int offset, int count)

@@ -102,13 +102,13 @@ namespace FileTranClient.Tests
                 Thread.Sleep(100);
                 Assert.True(tra.Connect(port));
                 Assert.Equal(0, port.BytesToRead);
-                Assert.Equal(tra.ConnectPacket(), tra.conn);
+                Assert.Equal(tra.ConnectPacket(), tra.packet);
 
                 // A connect answer that comes in two parts, taking the device's packet size.
                 Write(peer, 0xA0, 0x00, 0x07);
                 new Thread(() => { Thread.Sleep(200); Write(peer, 0x10, 0x00, 0x00, 0x20); }).Start();
                 Assert.True(tra.ConnectResponse(port));
-                Assert.Equal(7, tra.connLength);
+                Assert.Equal(7, tra.packetLength);
                 using (FileStream file = TransferSerialTests.Open(new byte[100]))
                     Assert.Equal(32, tra.PutPacket("a", file.Name, file, 0).Length);
 
