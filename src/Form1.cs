@@ -57,7 +57,7 @@ namespace FileTranClient
         private byte[] buffer1;
         bool transfering = false;
         bool disconnected = false;
-        int pn = 0;
+        int packetCount = 0;
         FileStream flog = null;
         FileStream fLogByte = null;
         public Form1()
@@ -478,7 +478,7 @@ namespace FileTranClient
 
             serialPort2.Write(sendPacket, 0, sendPacket.Length);
             // The packet count is increased here but not read by any code in this form.
-            this.pn++;
+            this.packetCount++;
             this.Invoke(new LabelWrite(this.LabelMes), "<< put packet with destination file name:" + destName + "file length: " + file.Length.ToString() + "stream read: " + this.streamRead.ToString());
             this.Invoke(new LabelWriteByte(this.LogByte), sendPacket, sendPacket.Length);
         }
